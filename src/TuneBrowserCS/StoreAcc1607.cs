@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Windows.Services.Store;
-using Windows.Security.Authorization.AppCapabilityAccess;
-using Windows.Devices.Enumeration;
 using PELRIZO;
 using Windows.Storage;
 using Windows.Foundation;
 using System.Linq;
 using System.Windows;
-using Windows.Graphics.Printing;
 using Microsoft.VisualBasic;
 
 namespace TuneBrowserCS
