@@ -87,15 +87,24 @@ namespace TBLicHelperW
         }
 
         /// <summary>
-        /// async void: an exception from Work is not caught here, so the end timer never starts.
+        /// async void: an exception from Work is only logged, so the end timer still starts and
+        /// the result stays as Work left it.
         /// </summary>
         async void dispatcherTimerBegin(object sender, EventArgs e)
         {
             m_timerBegin.Stop();
 
-            m_sAcc.Log("Begin work.");
-            await Work();
-            m_sAcc.Log("End work.");
+            try
+            {
+                m_sAcc.Log("Begin work.");
+                await Work();
+                m_sAcc.Log("End work.");
+            }
+            catch (Exception ex)
+            {
+                Log("Caught Exception.");
+                Log(ex.ToString());
+            }
 
             // A second 100 ms delay separates closing the window from the awaited work.
             m_timerEnd.Interval = new TimeSpan(0, 0, 0, 0, (int)100);
