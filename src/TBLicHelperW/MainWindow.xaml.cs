@@ -77,11 +77,11 @@ namespace TBLicHelperW
         {
             m_sAcc.Log("onLoaded.");
 
-            m_timerBegin = new System.Windows.Threading.DispatcherTimer();
-            m_timerEnd = new System.Windows.Threading.DispatcherTimer();
+            m_timerBegin = new DispatcherTimer();
+            m_timerEnd = new DispatcherTimer();
 
             // Deferring the work by 100 ms lets the window finish loading before the command runs.
-            m_timerBegin.Interval = new TimeSpan(0, 0, 0, 0, (int)100);
+            m_timerBegin.Interval = new TimeSpan(0, 0, 0, 0, 100);
             m_timerBegin.Tick += dispatcherTimerBegin;
             m_timerBegin.Start();
         }
@@ -107,7 +107,7 @@ namespace TBLicHelperW
             }
 
             // A second 100 ms delay separates closing the window from the awaited work.
-            m_timerEnd.Interval = new TimeSpan(0, 0, 0, 0, (int)100);
+            m_timerEnd.Interval = new TimeSpan(0, 0, 0, 0, 100);
             m_timerEnd.Tick += dispatcherTimerEnd;
             m_timerEnd.Start();
         }
