@@ -47,7 +47,7 @@ namespace TBLicHelperW
                     this.WindowState = WindowState.Minimized;
                     this.ShowInTaskbar = false;
                 }
-                else if (m_sAcc.IsPurcahse())
+                else if (m_sAcc.IsPurchase())
                 {
                     m_sAcc.Log("This is purchase.");
                     this.WindowState = WindowState.Normal;

@@ -90,7 +90,7 @@ namespace TuneBrowserCS
         {
             return m_strCommand == "Query";
         }
-        public bool IsPurcahse()
+        public bool IsPurchase()
         {
             return m_strCommand == "Purchase";
         }
@@ -115,7 +115,7 @@ namespace TuneBrowserCS
                 EnumRoamingDataIf();
                 return await ProcLicQuery();
             }
-            if (IsPurcahse())
+            if (IsPurchase())
             {
                 if (m_nOSVersion < 10)
                 {
