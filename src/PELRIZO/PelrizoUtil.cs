@@ -192,11 +192,11 @@ namespace PELRIZO
         /// </summary>
         public static List<string> ParseDelimitersList(string str, string delims, bool fUniq = true, bool fIgnoreEmpty = false)
         {
-            List<string> deg = new List<string>();
+            List<string> result = new List<string>();
 
             string cur = string.Empty;
             int len = str.Length;
-            bool f = false;
+            bool fQuoted = false;
 
             for (int i = 0; i < len; i++)
             {
@@ -204,13 +204,13 @@ namespace PELRIZO
 
                 if (c == '\"')
                 {
-                    if (f)
+                    if (fQuoted)
                     {
-                        f = false;
+                        fQuoted = false;
                     }
                     else
                     {
-                        f = true;
+                        fQuoted = true;
                     }
 
                     continue;
@@ -218,7 +218,7 @@ namespace PELRIZO
 
                 // Outside quotes, a backslash takes the next char literally; a trailing backslash
                 // is kept as is.
-                if (!f && c == '\\' && i < len - 1)
+                if (!fQuoted && c == '\\' && i < len - 1)
                 {
                     cur += str[i + 1];
                     i++;
@@ -226,13 +226,13 @@ namespace PELRIZO
                     continue;
                 }
 
-                if (!f && delims.IndexOf(c) >= 0)
+                if (!fQuoted && delims.IndexOf(c) >= 0)
                 {
                     if (!fIgnoreEmpty || cur != string.Empty)
                     {
-                        if (!fUniq || !deg.Contains(cur))
+                        if (!fUniq || !result.Contains(cur))
                         {
-                            deg.Add(cur);
+                            result.Add(cur);
                         }
                     }
                     cur = string.Empty;
@@ -247,13 +247,13 @@ namespace PELRIZO
             // gives [a].
             if (cur != string.Empty)
             {
-                if (!fUniq || !deg.Contains(cur))
+                if (!fUniq || !result.Contains(cur))
                 {
-                    deg.Add(cur);
+                    result.Add(cur);
                 }
             }
 
-            return deg;
+            return result;
         }
 
         /// <summary>
@@ -262,18 +262,18 @@ namespace PELRIZO
         /// </summary>
         public static List<int> ParseSectionString(string strSect)
         {
-            List<int> deg = new List<int>();
+            List<int> result = new List<int>();
 
             var lst = ParseDelimitersList(strSect, ".", true, false);
             foreach (var s in lst)
             {
                 int nThis = ParseInt(s);
-                if (deg.Count == 0 && nThis == 0)//First value is zero: emptied.
-                    return deg;
-                deg.Add(nThis);
+                if (result.Count == 0 && nThis == 0)//First value is zero: emptied.
+                    return result;
+                result.Add(nThis);
             }
 
-            return deg;
+            return result;
         }
     }
 
@@ -445,7 +445,7 @@ namespace PELRIZO
         /// </summary>
         public static string KanaToZenkaku(string s)
         {
-            string deg = string.Empty;
+            string result = string.Empty;
             string acc = string.Empty;
 
             foreach (char c in s)
@@ -458,17 +458,17 @@ namespace PELRIZO
                 {
                     if (acc != string.Empty)
                     {
-                        deg += Strings.StrConv(acc, VbStrConv.Wide, 0);
+                        result += Strings.StrConv(acc, VbStrConv.Wide, 0);
                         acc = string.Empty;
                     }
-                    deg += c;
+                    result += c;
                 }
             }
 
             if (acc != string.Empty)
-                deg += Strings.StrConv(acc, VbStrConv.Wide, 0);
+                result += Strings.StrConv(acc, VbStrConv.Wide, 0);
 
-            return deg;
+            return result;
         }
     }
 }
